@@ -143,7 +143,6 @@ public class EventTests : World
         Assert.Equal(["raid"], Active());
         Assert.Same(PersistentEventManager.Events[0], system.m_activeEvents[0].definition);
 
-        new Harmony("tests").UnpatchAll();
         ZNet.instance.m_isServer = false;
         Start(events: Raid);
         system = System();
@@ -166,7 +165,6 @@ public class EventTests : World
         Assert.Empty(Patched());
         Start(events: Raid);
         Assert.Equal(["AfterListUpdate", "AfterLoad", "AfterStart", "Awake", "BeforeStart", "CreateObjects", "RollRandomEvents"], Patched());
-        new Harmony("tests").UnpatchAll();
         ZNet.instance.m_isServer = false;
         Start(events: Raid);
         Assert.Equal(["AfterClientUpdate", "Awake"], Patched());

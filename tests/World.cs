@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A fresh world for each test, with the plugin started on the given config files.</summary>
+/// <summary>A fresh world for each test; Start unpatches and starts the plugin on the given config files.</summary>
 public abstract class World : IDisposable
 {
     private readonly TextWriter original = Console.Out;
@@ -14,7 +14,6 @@ public abstract class World : IDisposable
 
     protected World()
     {
-        new Harmony("tests").UnpatchAll();
         ZoneSystem.instance = new();
         ZDOMan.instance = new();
         ZNetScene.instance = new();
@@ -28,6 +27,7 @@ public abstract class World : IDisposable
 
     protected void Start(string spawns = "", string events = "", string data = "")
     {
+        new Harmony("tests").UnpatchAll();
         Paths.ConfigPath = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllText(Path.Combine(Paths.ConfigPath, "spawns.yaml"), spawns);
         File.WriteAllText(Path.Combine(Paths.ConfigPath, "persistent_events.yaml"), events);
