@@ -8,7 +8,7 @@ using HarmonyLib;
 namespace ExpandWorldData.PersistentEvents;
 
 /// <summary>
-/// Patcher - registers the persistent event patches. They apply only when event data exists,
+/// Registers the persistent event patches. They apply only when event data exists,
 /// and all but the client list update and Awake only on the server.
 /// </summary>
 public static class Patcher

@@ -18,7 +18,7 @@ using YamlDotNet.Serialization;
 namespace ExpandWorldData.PersistentEvents;
 
 /// <summary>
-/// PersistentEventYaml - one persistent event entry of a data yaml.
+/// One persistent event entry of persistent_events.yaml.
 /// </summary>
 public class PersistentEventYaml
 {

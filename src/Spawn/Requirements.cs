@@ -19,7 +19,7 @@ using UnityEngine;
 namespace ExpandWorldData.Spawn;
 
 /// <summary>
-/// Requirements - the key, environment, location and object gates that a spawner data.yml can carry.
+/// The key, environment, location and object gates that a spawns.yaml entry can carry.
 /// Keys and environments are applied by swapping reads of the vanilla fields; locations and objects
 /// are checked against the ZDOs near the spawn point.
 /// </summary>
