@@ -268,7 +268,7 @@ public class PersistentEventLoader
     private static PersistentEventSystem.EventGraphicalEffects ParseEffects(string value, string fileName)
     {
         // Zero means no flags set.
-        const PersistentEventSystem.EventGraphicalEffects none = (PersistentEventSystem.EventGraphicalEffects)0;
+        const PersistentEventSystem.EventGraphicalEffects none = 0;
         if (value == "")
             return none;
 
@@ -279,7 +279,7 @@ public class PersistentEventLoader
         if (Enum.TryParse(value, true, out PersistentEventSystem.EventGraphicalEffects effects))
             return effects;
 
-        Service.Log.Warning(fileName + ": Invalid graphicalEffects " + value + ".");
+        Log.Warning(fileName + ": Invalid graphicalEffects " + value + ".");
         return none;
     }
 
@@ -288,7 +288,7 @@ public class PersistentEventLoader
         if (Enum.TryParse(value, true, out PersistentEventSystem.ObjectSpawnSettings.WaterSpawnRule rule))
             return rule;
 
-        Service.Log.Warning(fileName + ": Invalid water rule " + value + ".");
+        Log.Warning(fileName + ": Invalid water rule " + value + ".");
         // On an unknown name it warns and falls back to the enum's zero value.
         return default;
     }
